@@ -1,0 +1,59 @@
+using System;
+using System.IO.Ports;
+using System.Linq;
+using Xunit;
+
+namespace ElteBex.Tests
+{
+    public class Form1Tests
+    {
+        static readonly string[] ctdNames = { "pressure", "RawPressure", "LPFPressure", "LPFVelocity", "DiffVelocity", "Diff2Velocity", "LPFPressureSlope", "samplePeriod" };
+        static readonly string[] pidNames = { "SetPoint", "PlatformVelocity", "Y1", "Y2", "I", "v", "u", "uCPS" };
+
+        // A status line of the given length whose field i reads "f" + i, with the tag in field 4.
+        static string line(int length, string tag)
+        {
+            return string.Join("\t", Enumerable.Range(0, length).Select(i => i == 4 ? tag : "f" + i));
+        }
+
+        [Fact]
+        public void StartFillsPortsAndDefaults()
+        {
+            var form = new Form1();
+            var ports = SerialPort.GetPortNames();
+            Array.Sort(ports);
+            Assert.Equal(ports, form.PortNameCmb.Items.Cast<string>());
+            Assert.Equal(ports.FirstOrDefault() ?? "", form.PortNameCmb.Text);
+            Assert.Equal(new[] { "115200", "8", "None", "1" },
+                new[] { form.BaudRateCmb.Text, form.DataBitsCmb.Text, form.ParityCmb.Text, form.StopBitsCmb.Text });
+        }
+
+        [Fact]
+        public void StatusLinesShowOnTheForm()
+        {
+            var form = new Form1();
+            string sbe41 = line(18, "SBE41 Message");
+            form.parser.parseLine(sbe41);
+            Assert.Equal(sbe41, form.ReceivedLine);
+            Assert.NotEqual("", form.DateAndTime);
+            form.parser.parseLine(line(30, "Vel PID Values"));
+            form.parser.parseLine(line(5, "[MSC] one"));
+            form.parser.parseLine(line(5, "[MSC] two"));
+            for (int i = 0; i < 8; i++)
+            {
+                Assert.Equal("f" + (10 + i), form.valueTxt[ctdNames[i]].Text);
+                Assert.Equal("f" + (22 + i), form.valueTxt[pidNames[i]].Text);
+            }
+            Assert.Equal(line(5, "[MSC] one") + "\r\n" + line(5, "[MSC] two") + "\r\n", form.mscMessage);
+        }
+
+        [Fact]
+        public void ShortSBE41LineShowsPressureAloneFromField11WhenField10IsEmpty()
+        {
+            var form = new Form1();
+            form.parser.parseLine(line(12, "SBE41 Message").Replace("\tf10\t", "\t\t"));
+            Assert.Equal("f11", form.valueTxt["pressure"].Text);
+            Assert.Equal("", form.valueTxt["RawPressure"].Text);
+        }
+    }
+}
