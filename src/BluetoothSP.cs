@@ -41,6 +41,15 @@ namespace ElteBex
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
+            // Takes out each complete line; the start of an unfinished one stays queued.
+            while (portQ.Contains('\n'))
+            {
+                string line = "";
+                for (char c = portQ.Dequeue(); c != '\n'; c = portQ.Dequeue())
+                    line += c;
+                // The parser writes to the form's controls, so it runs on the UI thread.
+                form1.Invoke(new Action(() => form1.parser.parseLine(line.TrimEnd('\r'))));
+            }
         }
 
         public void init()

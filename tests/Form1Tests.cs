@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace ElteBex.Tests
@@ -54,6 +56,25 @@ namespace ElteBex.Tests
             form.parser.parseLine(line(12, "SBE41 Message").Replace("\tf10\t", "\t\t"));
             Assert.Equal("f11", form.valueTxt["pressure"].Text);
             Assert.Equal("", form.valueTxt["RawPressure"].Text);
+        }
+
+        [Fact]
+        public void LiveLinesReachTheFormWhole()
+        {
+            var form = new Form1();
+            _ = form.Handle;
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var queue = (Queue<char>)typeof(BluetoothSP).GetField("portQ", flags).GetValue(form.bluetoothSP);
+            var doWork = typeof(BluetoothSP).GetMethod("backgroundWorker_DoWork", flags);
+            string first = line(5, "first"), second = line(5, "second");
+            foreach (char c in first + "\r\n" + second.Substring(0, 6))
+                queue.Enqueue(c);
+            doWork.Invoke(form.bluetoothSP, new object[] { null, null });
+            Assert.Equal(first, form.ReceivedLine);
+            foreach (char c in second.Substring(6) + "\r\n")
+                queue.Enqueue(c);
+            doWork.Invoke(form.bluetoothSP, new object[] { null, null });
+            Assert.Equal(second, form.ReceivedLine);
         }
     }
 }
