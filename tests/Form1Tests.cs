@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
@@ -75,6 +76,21 @@ namespace ElteBex.Tests
                 queue.Enqueue(c);
             doWork.Invoke(form.bluetoothSP, new object[] { null, null });
             Assert.Equal(second, form.ReceivedLine);
+        }
+
+        [Fact]
+        public void PlaybackShowsTheLogWithItsOwnTimes()
+        {
+            var form = new Form1();
+            string path = Path.GetTempFileName();
+            string msc = line(5, "[MSC] hello").Replace("f1\tf2", "2026-01-02\t10:00:03");
+            File.WriteAllLines(path, new[] { line(18, "SBE41 Message"), line(30, "Vel PID Values"), msc });
+            form.playFile(path);
+            Assert.Equal("f10", form.valueTxt["pressure"].Text);
+            Assert.Equal("f29", form.valueTxt["uCPS"].Text);
+            Assert.Equal(msc + "\r\n", form.mscMessage);
+            Assert.Equal("2026-01-02 10:00:03", form.DateAndTime);
+            Assert.False(form.readingFromFile);
         }
     }
 }
