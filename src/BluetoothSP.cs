@@ -85,7 +85,6 @@ namespace ElteBex
                 try
                 {
                     // Getting parameters from the controls
-                    form1.OpenSP = "Close SP";
                     btSerialPort.PortName = Convert.ToString(form1.PortNameCmb.Text);
                     btSerialPort.BaudRate = Convert.ToInt32(form1.BaudRateCmb.Text);
                     btSerialPort.DataBits = Convert.ToInt16(form1.DataBitsCmb.Text);
@@ -94,6 +93,7 @@ namespace ElteBex
                     btSerialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), form1.StopBitsCmb.Text);
                     btSerialPort.Parity = (Parity)Enum.Parse(typeof(Parity), form1.ParityCmb.Text);
                     btSerialPort.Open();
+                    form1.OpenSP = "Close SP";
                 }
                 catch
                 {

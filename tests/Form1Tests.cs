@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ElteBex.Tests
 {
     public class Form1Tests
     {
-        static readonly string[] ctdNames = { "pressure", "RawPressure", "LPFPressure", "LPFVelocity", "DiffVelocity", "Diff2Velocity", "LPFPressureSlope", "samplePeriod" };
-        static readonly string[] pidNames = { "SetPoint", "PlatformVelocity", "Y1", "Y2", "I", "v", "u", "uCPS" };
-
         // A status line of the given length whose field i reads "f" + i, with the tag in field 4.
         static string line(int length, string tag)
         {
@@ -42,10 +42,11 @@ namespace ElteBex.Tests
             form.parser.parseLine(line(30, "Vel PID Values"));
             form.parser.parseLine(line(5, "[MSC] one"));
             form.parser.parseLine(line(5, "[MSC] two"));
+            // The struct fields stand in the order of the line's fields 10-17 and 22-29.
             for (int i = 0; i < 8; i++)
             {
-                Assert.Equal("f" + (10 + i), form.valueTxt[ctdNames[i]].Text);
-                Assert.Equal("f" + (22 + i), form.valueTxt[pidNames[i]].Text);
+                Assert.Equal("f" + (10 + i), form.valueTxt[typeof(Form1.CTDStruct).GetFields()[i].Name].Text);
+                Assert.Equal("f" + (22 + i), form.valueTxt[typeof(Form1.PIDStruct).GetFields()[i].Name].Text);
             }
             Assert.Equal(line(5, "[MSC] one") + "\r\n" + line(5, "[MSC] two") + "\r\n", form.mscMessage);
         }
@@ -70,11 +71,11 @@ namespace ElteBex.Tests
             string first = line(5, "first"), second = line(5, "second");
             foreach (char c in first + "\r\n" + second.Substring(0, 6))
                 queue.Enqueue(c);
-            doWork.Invoke(form.bluetoothSP, new object[] { null, null });
+            doWork.Invoke(form.bluetoothSP, new object[2]);
             Assert.Equal(first, form.ReceivedLine);
             foreach (char c in second.Substring(6) + "\r\n")
                 queue.Enqueue(c);
-            doWork.Invoke(form.bluetoothSP, new object[] { null, null });
+            doWork.Invoke(form.bluetoothSP, new object[2]);
             Assert.Equal(second, form.ReceivedLine);
         }
 
@@ -91,6 +92,38 @@ namespace ElteBex.Tests
             Assert.Equal(msc + "\r\n", form.mscMessage);
             Assert.Equal("2026-01-02 10:00:03", form.DateAndTime);
             Assert.False(form.readingFromFile);
+        }
+
+        [Fact]
+        public void PortButtonsSendTheCommandsToTheDevice()
+        {
+            var device = Process.Start(new ProcessStartInfo("sh", AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/serial-device.sh")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            try
+            {
+                for (int i = 0; i < 50 && !File.Exists("/dev/ttyUSB9"); i++)
+                    Thread.Sleep(100);
+                var form = new Form1();
+                form.Show();
+                form.PortNameCmb.Text = "/dev/ttyUSB9";
+                var buttons = form.Controls[0].Controls.OfType<Button>();
+                Action<string> click = caption => buttons.First(b => b.Text == caption).PerformClick();
+                click("Open SP");
+                Assert.Equal("Close SP", form.OpenSP);
+                foreach (string command in new[] { "Go", "Recovery True", "Recovery False", "Exit" })
+                    click(command);
+                string expected = "$go\r\n$recoveryTrue\r\n$recoveryFalse\r\n$exit\r\n";
+                var received = new char[expected.Length];
+                Assert.True(device.StandardOutput.ReadBlockAsync(received, 0, received.Length).Wait(5000));
+                Assert.Equal(expected, new string(received));
+                click("Close SP");
+                Assert.Equal("Open SP", form.OpenSP);
+            }
+            finally
+            {
+                device.StandardInput.Close();
+                device.WaitForExit(5000);
+            }
         }
     }
 }
