@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Linq;
@@ -10,13 +10,14 @@ namespace ElteBex
     {
         private readonly Form1 form1;
         SerialPort btSerialPort = new SerialPort();
-        Queue<char> portQ = new Queue<char>();
+        ConcurrentQueue<char> portQ = new ConcurrentQueue<char>();
         BackgroundWorker backgroundWorker = new BackgroundWorker();
         public BluetoothSP(Form1 form1)
         {
             this.form1 = form1;
             btSerialPort.DataReceived += new SerialDataReceivedEventHandler(btSerialPort_DataReceived);
             backgroundWorker.DoWork += new DoWorkEventHandler(this.backgroundWorker_DoWork);
+            backgroundWorker.RunWorkerCompleted += (sender, e) => startWorker();
         }
 
         private void btSerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
@@ -36,7 +37,16 @@ namespace ElteBex
             // The worker starts only when this chunk holds a newline. The chunk can also hold the
             // start of the next line, which stays queued.
             if (tochar.Contains('\n'))
-                backgroundWorker.RunWorkerAsync();
+                startWorker();
+        }
+
+        private void startWorker()
+        {
+            // A busy worker can't be started: its loop takes the lines queued meanwhile, and one
+            // queued after its last look starts it again when it completes.
+            lock (backgroundWorker)
+                if (portQ.Contains('\n') && !backgroundWorker.IsBusy)
+                    backgroundWorker.RunWorkerAsync();
         }
 
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -45,7 +55,7 @@ namespace ElteBex
             while (portQ.Contains('\n'))
             {
                 string line = "";
-                for (char c = portQ.Dequeue(); c != '\n'; c = portQ.Dequeue())
+                for (char c; portQ.TryDequeue(out c) && c != '\n';)
                     line += c;
                 // The parser writes to the form's controls, so it runs on the UI thread.
                 form1.Invoke(new Action(() => form1.parser.parseLine(line.TrimEnd('\r'))));

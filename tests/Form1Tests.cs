@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -66,7 +66,7 @@ namespace ElteBex.Tests
             var form = new Form1();
             _ = form.Handle;
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var queue = (Queue<char>)typeof(BluetoothSP).GetField("portQ", flags).GetValue(form.bluetoothSP);
+            var queue = (ConcurrentQueue<char>)typeof(BluetoothSP).GetField("portQ", flags).GetValue(form.bluetoothSP);
             var doWork = typeof(BluetoothSP).GetMethod("backgroundWorker_DoWork", flags);
             string first = line(5, "first"), second = line(5, "second");
             foreach (char c in first + "\r\n" + second.Substring(0, 6))
