@@ -95,7 +95,7 @@ namespace ElteBex
                 try
                 {
                     // Getting parameters from the controls
-                    btSerialPort.PortName = Convert.ToString(form1.PortNameCmb.Text);
+                    btSerialPort.PortName = form1.PortNameCmb.Text;
                     btSerialPort.BaudRate = Convert.ToInt32(form1.BaudRateCmb.Text);
                     btSerialPort.DataBits = Convert.ToInt16(form1.DataBitsCmb.Text);
                     // Enum.Parse accepts the numeric text "1" as the StopBits value 1 (One).
